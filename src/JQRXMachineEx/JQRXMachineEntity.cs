@@ -1,22 +1,15 @@
-using UtilsLib.Network.Tcp;
 using Util;
-using MachineLib.Fee;
 using MachineLib.Machine;
 using ACS_Parking.Commons.CommonInterface;
 using ACS_Parking.Commons;
-using MachineLib.Type;
 using System.Net.Sockets;
 using MachineLib.MachineFactory;
 using UtilsLib.IO.Log;
-using UtilsLib.Data.Attribute;
 using ACS_Parking.Commons.CommonData;
 using ACS_Parking.Model;
-using UtilsLib.Network;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ACS_Parking.Commons.ManyAPI;
-using UtilsLib.Network.Http;
 
 namespace Reformer.Parking.Machine.JQRXMachineEx
 {
