@@ -105,43 +105,29 @@ namespace ACS_Parking.Commons.CommonData
 
     public class BillData
     {
-        public string userName;
         public string serial;
         public string carCode;
         public DateTime inTime;
-        public int chargeRuleID;
         public DateTime chargeTime;
-        public string remark;
-        public decimal chargeMoney;
         public decimal paidMoney;
         public decimal JMMoney;
-        public List<MallConsumerReliefModel> MallConsumerReliefModelList;
 
         public BillData(string userName, string serial, string carCode, DateTime inTime, int chargeRuleID, DateTime chargeTime, string remark,
             decimal chargeMoney, decimal paidMoney, decimal JMMoney, List<MallConsumerReliefModel> MallConsumerReliefModelList)
         {
-            this.userName = userName;
             this.serial = serial;
             this.carCode = carCode;
             this.inTime = inTime;
-            this.chargeRuleID = chargeRuleID;
             this.chargeTime = chargeTime;
-            this.remark = remark;
-            this.chargeMoney = chargeMoney;
             this.paidMoney = paidMoney;
             this.JMMoney = JMMoney;
-            this.MallConsumerReliefModelList = MallConsumerReliefModelList;
         }
     }
 
     public class SureChargeData
     {
-        public int operatorID;
         public int chargeSource;
-        public int deviceID;
-        public int channelID;
         public int parkingLotID;
-        public decimal cashMoney;
         public decimal nonCashMoney;
         public string receiptNo;
         public int chargeChannel;
@@ -151,12 +137,8 @@ namespace ACS_Parking.Commons.CommonData
         public SureChargeData(int operatorID, int chargeSource, int deviceID, int channelID, int parkingLotID, decimal cashMoney, decimal nonCashMoney = 0,
             string receiptNo = null, int chargeChannel = 0, int chargeTerminal = 0, int chargeChannelNew = 0, string invoiceTradeNo = null, string extendInfo = null, string outTradeNo = null)
         {
-            this.operatorID = operatorID;
             this.chargeSource = chargeSource;
-            this.deviceID = deviceID;
-            this.channelID = channelID;
             this.parkingLotID = parkingLotID;
-            this.cashMoney = cashMoney;
             this.nonCashMoney = nonCashMoney;
             this.receiptNo = receiptNo;
             this.chargeChannel = chargeChannel;
@@ -183,13 +165,11 @@ namespace ACS_Parking.Commons.CommonData
     public class OperateGateData
     {
         public int channelID;
-        public int operatorID;
         public OpenGateType openGateType;
 
         public OperateGateData(int channelID, int operatorID, OpenGateType openGateType, string remark)
         {
             this.channelID = channelID;
-            this.operatorID = operatorID;
             this.openGateType = openGateType;
         }
     }

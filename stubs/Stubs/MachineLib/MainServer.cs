@@ -93,12 +93,10 @@ namespace MachineLib
             {
                 log.WriteErrorLogMessage("机器人连接异常" + ex.Message);
             }
-            if (machine != null)
+            // A robot that has already reconnected stays online.
+            if (machine != null && machine.writer == writer)
             {
-                if (machine.writer == writer)
-                {
-                    machine.writer = null;
-                }
+                machine.writer = null;
                 Event_CheckLine?.Invoke(machine.machineNo, false);
             }
         }
