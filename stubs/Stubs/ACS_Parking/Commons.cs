@@ -1,4 +1,4 @@
-// Stand-in for ACS_Parking.Commons: the parking host's settings and logs (settings default to this machine).
+// Stand-in for ACS_Parking.Commons: the parking host's settings, logs and photo upload (settings default to this machine, the OSS bucket is a folder).
 using System;
 
 namespace ACS_Parking.Commons
