@@ -657,8 +657,9 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                                             {
                                                 string realBarCode = "";
                                                 string process_msg = "";
-                                                flag = disCountBarCodeClass.Process_BarCode(discountClass.discount_code, ref realBarCode, ref process_msg) == "00";
-                                                if (flag && !string.IsNullOrEmpty(discountClass.discount_data_source) && disCountBarCodeClass.MallConsumerReliefModelList != null)
+                                                bool barCodeFlag = disCountBarCodeClass.Process_BarCode(discountClass.discount_code, ref realBarCode, ref process_msg) == "00";
+                                                flag = flag || barCodeFlag;
+                                                if (barCodeFlag && !string.IsNullOrEmpty(discountClass.discount_data_source) && disCountBarCodeClass.MallConsumerReliefModelList != null)
                                                 {
 
                                                     var reliefModel = disCountBarCodeClass.MallConsumerReliefModelList.Find(m => m.JMNumber == realBarCode);
@@ -908,7 +909,7 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                                 {
                                     
                                     TriggerCarCodeOutData triggerCarCodeOutData = new TriggerCarCodeOutData(modeltc_usercrdtm_in,
-                                        channelID, this.carChargeData.triggerCarCode,
+                                        channelID, modeltc_cartriggerrecords.CarCode,
                                         TriggerCarCodeOutData.TriggerCarCodeOutMode.ByCashEnter);
                                     if (iCoreControl.TriggerCarCodeOut(triggerCarCodeOutData))
                                     {
@@ -944,7 +945,9 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
             }
             catch (Exception ex)
             {
+                rescode = "-1";
                 resmsg += ";处理机器人发送投入现金信息,异常" + ex.Message;
+                log.WriteErrorLogMessage("处理机器人发送投入现金信息,异常" + ex.ToString());
             }
             omodel.rescode = rescode;
             omodel.resmsg = resmsg;
@@ -1488,10 +1491,10 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                         int num = 2;
                         do
                         {
+                            num--;
                             try
                             {
                                 flag = AliyunOSS.PutObject(filePath, key);
-                                num--;
                                 if (flag)
                                 {
                                     log.WriteLogMessage("上传进出场图片，本地路径：" + filePath + ";云路径：" + key + "成功");
@@ -1678,7 +1681,7 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                         {
                             if (iCoreControl != null)
                             {
-                                TriggerCarCodeOutData triggerCarCodeOutData = new TriggerCarCodeOutData(model1, modeltc_channel.ChannelID, carChargeData.triggerCarCode, TriggerCarCodeOutData.TriggerCarCodeOutMode.CorrectCarCode);
+                                TriggerCarCodeOutData triggerCarCodeOutData = new TriggerCarCodeOutData(model1, modeltc_channel.ChannelID, modelTcCartriggerRecords.CarCode, TriggerCarCodeOutData.TriggerCarCodeOutMode.CorrectCarCode);
                                 flag = iCoreControl.TriggerCarCodeOut(triggerCarCodeOutData);
                             }
                             else

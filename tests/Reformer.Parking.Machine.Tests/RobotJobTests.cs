@@ -1,9 +1,11 @@
 using ACS_Parking.Commons;
 using ACS_Parking.Commons.CommonData;
+using ACS_Parking.Commons.VideoRecognition;
 using ACS_Parking.DAL;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xunit;
@@ -51,9 +53,17 @@ namespace Reformer.Parking.Machine.Tests
             };
         }
 
-        private static object Discount(string plate, string code)
+        private static object Discount(string plate, params string[] codes)
         {
-            return new { service = "equipment_query_discount_info", plate_no = plate, leaving_datetime = OutTime(), discounts = new[] { new { index = "1", discount_code = code } } };
+            return new { service = "equipment_query_discount_info", plate_no = plate, leaving_datetime = OutTime(), discounts = codes.Select((code, i) => new { index = (i + 1).ToString(), discount_code = code }) };
+        }
+
+        /// <summary>
+        /// An exit lane whose robot has had no bill since the server started.
+        /// </summary>
+        private static void ExitLane(int channelID, string serial)
+        {
+            DbHelperSQLite.Execute("insert into tc_channel(ChannelID, ChannelName, ParkingLotID, InOrOut) values(@channelID, '西门出口', 1, 1); insert into pb_station(SerialNumber, StationNo, StationIp, Port, ChannelID, RunState) values(@serial, @serial, '', 1, @channelID, '0')", new { channelID, serial });
         }
 
         [Fact]
@@ -230,19 +240,53 @@ namespace Reformer.Parking.Machine.Tests
             }
         }
 
+        /// <summary>
+        /// The car is billed at exit 2 and the photo of its trigger record is on disk.
+        /// </summary>
+        private string LanePhoto(string plate)
+        {
+            host.Run("out 2 " + plate + " 10");
+            string photo = Text("select CarImage from tc_cartriggerrecords where ChannelID=2 order by RecordID desc limit 1");
+            Directory.CreateDirectory(host.Folder + "photos");
+            File.WriteAllText(host.Folder + "photos/" + photo, "jpeg");
+            return photo;
+        }
+
         [Fact]
         public void LaneImage_UploadedUnderCloudPath()
         {
             using (Robot exit = new Robot("R002"))
             {
-                host.Run("out 2 粤B10010 10");
-                string photo = Text("select CarImage from tc_cartriggerrecords where ChannelID=2 order by RecordID desc limit 1");
-                Directory.CreateDirectory(host.Folder + "photos");
-                File.WriteAllText(host.Folder + "photos/" + photo, "jpeg");
+                string photo = LanePhoto("粤B10010");
                 JObject reply = exit.Ask(new { service = "equipment_currentlane_image" }, "equipment_currentlane_image");
                 string path = "parking/departure/" + ConfigInfo.publicParam.xb_car_park_id + "/" + DateTime.Now.ToString("yyyyMM") + "/" + photo;
                 Assert.Equal(path, (string)reply["imagepath"]);
                 Assert.True(Until(() => File.Exists(host.Folder + "oss/" + path)));
+            }
+        }
+
+        [Fact]
+        public void LaneImage_FailingUploadTriedTwice()
+        {
+            using (Robot exit = new Robot("R002"))
+            {
+                LanePhoto("粤B10015");
+                File.WriteAllText(host.Folder + "oss-file", "");
+                string ossFolder = AliyunOSS.OssFolder;
+                AliyunOSS.OssFolder = host.Folder + "oss-file/";
+                try
+                {
+                    int mark = host.Mark();
+                    exit.Ask(new { service = "equipment_currentlane_image" }, "equipment_currentlane_image");
+                    Func<int> tries = () => host.Output(mark).Split("循环上传进出场图片异常").Length - 1;
+                    Assert.True(Until(() => tries() >= 2));
+                    System.Threading.Thread.Sleep(500);
+                    Assert.Equal(2, tries());
+                }
+                finally
+                {
+                    AliyunOSS.OssFolder = ossFolder;
+                }
             }
         }
 
@@ -275,7 +319,7 @@ namespace Reformer.Parking.Machine.Tests
         }
 
         [Fact]
-        public void Discount_UnknownCodeTipsRobot()
+        public void Discount_UnknownCodeTipsRobot_ValidCodesBeforeItStillApply()
         {
             using (Robot exit = new Robot("R002"))
             {
@@ -284,6 +328,9 @@ namespace Reformer.Parking.Machine.Tests
                 JObject tip = exit.Read("car_park_show_message");
                 Assert.Equal("Discount_Invalid", (string)tip["biz_code"]);
                 Assert.Null(exit.Read("car_park_out_bill"));
+
+                exit.Send(Discount("粤B10012", "1-0003", "99-0002"));
+                Assert.Equal(500, (int)exit.Read("car_park_out_bill")["amount_unpaid"]);
             }
         }
 
@@ -315,6 +362,20 @@ namespace Reformer.Parking.Machine.Tests
         }
 
         [Fact]
+        public void Discount_BoxTicketLetsCarOutOnLaneWithoutBill()
+        {
+            ExitLane(5, "R011");
+            using (Robot entry = new Robot("R001"))
+            using (Robot exit = new Robot("R011"))
+            {
+                entry.Ask(new { service = "equipment_check_in", uuid = "t4", serial = "5680", entering_datetime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") }, "equipment_check_in");
+                int mark = host.Mark();
+                exit.Send(Discount("无车牌", ConfigInfo.BoxQRCodeAddress + "5680"));
+                Assert.True(host.Printed(mark, "TriggerCarCodeOut 无车牌 通道5 CorrectCarCode 场内记录 PX5680"));
+            }
+        }
+
+        [Fact]
         public void ReceiveCash_LowersBillThenLetsCarOut()
         {
             using (Robot exit = new Robot("R002"))
@@ -330,6 +391,21 @@ namespace Reformer.Parking.Machine.Tests
 
                 exit.Ask(cash, "equipment_receive_cash");
                 Assert.True(host.Printed(mark, "TriggerCarCodeOut 粤B10014 通道2 ByCashEnter"));
+            }
+        }
+
+        [Fact]
+        public void ReceiveCash_LetsCarOutByTriggerRecordOnLaneWithoutBill()
+        {
+            ExitLane(4, "R010");
+            host.Run("in 1 粤B10017");
+            host.Run("out 4 粤B10017 10");
+            using (Robot exit = new Robot("R010"))
+            {
+                int mark = host.Mark();
+                JObject reply = exit.Ask(new { service = "equipment_receive_cash", uuid = "c2", receive_cash = "500", entering_datetime = InTime("粤B10017"), corrected_plate = "粤B10017", charge_source = "1007", charge_type = "0" }, "equipment_receive_cash");
+                Assert.Equal("success", (string)reply["resmsg"]);
+                Assert.True(host.Printed(mark, "TriggerCarCodeOut 粤B10017 通道4 ByCashEnter"));
             }
         }
 
