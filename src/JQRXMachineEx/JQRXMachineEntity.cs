@@ -435,16 +435,16 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                     if (inOrOut == 1)
                     {
                         tc_cartriggerrecords modeltc_cartriggerrecords = blltc_cartriggerrecords.GetModelByChannelID(channelID, 0);
-                        tc_usercrdtm_in model1 = blltc_usercrdtm_in.GetModelByCarCodeAndTime(correctedPlate, enteringDatetime);
+                        tc_usercrdtm_in correctedModeltc_usercrdtm_in = blltc_usercrdtm_in.GetModelByCarCodeAndTime(correctedPlate, enteringDatetime);
                         if (modeltc_cartriggerrecords != null && modeltc_cartriggerrecords.CarCode == plate_no)
                         {
 
-                            if (model1 != null)
+                            if (correctedModeltc_usercrdtm_in != null)
                             {
 
                                 if (iCoreControl != null)
                                 {
-                                    TriggerCarCodeOutData triggerCarCodeOutData = new TriggerCarCodeOutData(model1, channelID, this.carChargeData.triggerCarCode, TriggerCarCodeOutData.TriggerCarCodeOutMode.CorrectCarCode);
+                                    TriggerCarCodeOutData triggerCarCodeOutData = new TriggerCarCodeOutData(correctedModeltc_usercrdtm_in, channelID, this.carChargeData.triggerCarCode, TriggerCarCodeOutData.TriggerCarCodeOutMode.CorrectCarCode);
                                     if (iCoreControl.TriggerCarCodeOut(triggerCarCodeOutData))
                                     {
                                         resmsg += "success";
@@ -583,7 +583,7 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                     }).ToList();
                     string serial = discount_items[discount_items.Count-1].discount_code; 
                     bool isSystemSerial = false;
-                    bool flag0 = ProcessSerial(serial, ref resmsg, out isSystemSerial);
+                    bool serialProcessed = ProcessSerial(serial, ref resmsg, out isSystemSerial);
 
                     if (!isSystemSerial)
                     {
@@ -612,8 +612,8 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                                 {
                                     carChargeData.MallConsumerReliefModelList = new List<MallConsumerReliefModel>();
                                 }
-                                tc_usercrdtm_in model1 = blltc_usercrdtm_in.GetModelByCarCodeAndTime(carChargeData.carCodeIn, carChargeData.inTime.Value);
-                                DisCountBarCodeAbstractClass disCountBarCodeClass = DisCountBarCodeAbstractClass.GetNewReliefOnline(model1, carChargeData.chargeMoney, 0, carChargeData.payTime, PublicData.remoteMsgOperatorID, channelID, carChargeData.MallConsumerReliefModelList);
+                                tc_usercrdtm_in modeltc_usercrdtm_in = blltc_usercrdtm_in.GetModelByCarCodeAndTime(carChargeData.carCodeIn, carChargeData.inTime.Value);
+                                DisCountBarCodeAbstractClass disCountBarCodeClass = DisCountBarCodeAbstractClass.GetNewReliefOnline(modeltc_usercrdtm_in, carChargeData.chargeMoney, 0, carChargeData.payTime, PublicData.remoteMsgOperatorID, channelID, carChargeData.MallConsumerReliefModelList);
 
                                 if (discount_items != null && discount_items.Count > 0)
                                 {
@@ -714,13 +714,13 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                                         carChargeData.carChargeType = CarChargeType.BeyondBill;
 
                                         SureChargeData sureChargeData = new SureChargeData(PublicData.remoteMsgOperatorID,
-                                                    1007, stationID, channelID, model1.ParkingLotID, 0);
+                                                    1007, stationID, channelID, modeltc_usercrdtm_in.ParkingLotID, 0);
                                         if (chargeClass.AddCarChargeDataRecord(carChargeData, ref sureChargeData))
                                         {
                                             //触发开闸处理
                                             if (iCoreControl != null)
                                             {
-                                                TriggerCarCodeOutData triggerCarCodeOutData = new TriggerCarCodeOutData(model1, channelID, triggerCarCodeOut, TriggerCarCodeOutData.TriggerCarCodeOutMode.CorrectCarCode);
+                                                TriggerCarCodeOutData triggerCarCodeOutData = new TriggerCarCodeOutData(modeltc_usercrdtm_in, channelID, triggerCarCodeOut, TriggerCarCodeOutData.TriggerCarCodeOutMode.CorrectCarCode);
                                                 iCoreControl.TriggerCarCodeOut(triggerCarCodeOutData);
                                             }
                                             else
@@ -768,7 +768,7 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                             SendByDicItemName(model.plate_no, TipsMessageType.QRCode_Invalid.ToString());
                         }
                     }
-                    else if(!flag0)
+                    else if(!serialProcessed)
                     {
                         SendByDicItemName(model.plate_no, TipsMessageType.QRCode_Invalid.ToString());
                     }
@@ -782,9 +782,9 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                     {
                         if (iCoreControl != null)
                         {
-                               tc_usercrdtm_in model1 = blltc_usercrdtm_in.GetModelByCarCodeAndTime(carChargeData.carCodeIn,
+                               tc_usercrdtm_in modeltc_usercrdtm_in = blltc_usercrdtm_in.GetModelByCarCodeAndTime(carChargeData.carCodeIn,
                                     carChargeData.inTime.Value);
-                            TriggerCarCodeOutData triggerCarCodeOutData = new TriggerCarCodeOutData(model1,
+                            TriggerCarCodeOutData triggerCarCodeOutData = new TriggerCarCodeOutData(modeltc_usercrdtm_in,
                                 modeltc_channel.ChannelID, carChargeData.triggerCarCode, TriggerCarCodeOutData.TriggerCarCodeOutMode.CorrectCarCode);
                             iCoreControl.TriggerCarCodeOut(triggerCarCodeOutData);
 
@@ -1077,9 +1077,9 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
             {
                 int port = modelpb_station.Port;
                 Int32 delayMillisecond = 0;
-                int rev = base.CheckGeomagneticStatus(port, ref delayMillisecond);
-                flag = rev == 1 || rev == 255;
-                log.WriteLogMessage($"地感状态（0:无车，1:有车，255：地感出错）：" + rev + $";持续时间（毫秒）" + delayMillisecond);
+                int status = base.CheckGeomagneticStatus(port, ref delayMillisecond);
+                flag = status == 1 || status == 255;
+                log.WriteLogMessage($"地感状态（0:无车，1:有车，255：地感出错）：" + status + $";持续时间（毫秒）" + delayMillisecond);
             }
             catch (Exception ex)
             {
@@ -1325,19 +1325,19 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                             foreach (MallConsumerReliefModel model in MallConsumerReliefModelList)
                             {
 
-                                DiscountClass tmp = new MachineLib.JQRXModel.DiscountClass();
-                                tmp.discount_rule_id = model.JMTypeID.ToString();
-                                tmp.discount_name = model.JMTypeName;
-                                tmp.discount_type = model.JMKind.ToString();
-                                tmp.discount_time = ((int)model.JMTime * 60).ToString();
-                                tmp.discount_amount = ((int)(model.JMMoney * 100)).ToString();
-                                tmp.discount_amount_theory = ((int)(model.JMMoneyLY * 100)).ToString();
-                                tmp.discount_code = model.JMNumber;
-                                tmp.discount_operator_id = model.JMOperatorID.ToString();
-                                tmp.discount_rule_source_id = !string.IsNullOrEmpty(model.SourceID_JMTypeID) ? model.SourceID_JMTypeID : blltc_Charge_JM.GetSourceid(model.JMTypeID);
-                                tmp.discount_operator_source_id = !string.IsNullOrEmpty(model.SourceID_JMOperatorID) ? model.SourceID_JMOperatorID: bllpb_operator.GetSourceid(model.JMOperatorID);
-                                tmp.discount_data_source = model.DiscountDataSource;
-                                discountitems.Add(tmp);
+                                DiscountClass discount = new MachineLib.JQRXModel.DiscountClass();
+                                discount.discount_rule_id = model.JMTypeID.ToString();
+                                discount.discount_name = model.JMTypeName;
+                                discount.discount_type = model.JMKind.ToString();
+                                discount.discount_time = ((int)model.JMTime * 60).ToString();
+                                discount.discount_amount = ((int)(model.JMMoney * 100)).ToString();
+                                discount.discount_amount_theory = ((int)(model.JMMoneyLY * 100)).ToString();
+                                discount.discount_code = model.JMNumber;
+                                discount.discount_operator_id = model.JMOperatorID.ToString();
+                                discount.discount_rule_source_id = !string.IsNullOrEmpty(model.SourceID_JMTypeID) ? model.SourceID_JMTypeID : blltc_Charge_JM.GetSourceid(model.JMTypeID);
+                                discount.discount_operator_source_id = !string.IsNullOrEmpty(model.SourceID_JMOperatorID) ? model.SourceID_JMOperatorID: bllpb_operator.GetSourceid(model.JMOperatorID);
+                                discount.discount_data_source = model.DiscountDataSource;
+                                discountitems.Add(discount);
 
                             }
                             if (gateStatusType == GateStatusType.Enum_open)
@@ -1361,8 +1361,8 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                         {
                             if (carChargeData.lstModeltc_chargerecordinfo == null)
                             {
-                                string init0 = null;
-                                carChargeData.lstModeltc_chargerecordinfo = blltc_chargerecordinfo.GetModelListByDays("", carCodeIn, inTime.Value, parkinglotID, ref init0,90,"");
+                                string msg = null;
+                                carChargeData.lstModeltc_chargerecordinfo = blltc_chargerecordinfo.GetModelListByDays("", carCodeIn, inTime.Value, parkinglotID, ref msg,90,"");
 
                             }
                             if (carChargeData.lstModeltc_chargerecordinfo != null)
@@ -1488,10 +1488,10 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                     if (File.Exists(filePath))
                     {
                         bool flag = false;
-                        int num = 2;
+                        int triesLeft = 2;
                         do
                         {
-                            num--;
+                            triesLeft--;
                             try
                             {
                                 flag = AliyunOSS.PutObject(filePath, key);
@@ -1505,7 +1505,7 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                                 log.WriteErrorLogMessage("循环上传进出场图片异常" + ex.ToString());
                             }
                         }
-                        while (!flag && num > 0);
+                        while (!flag && triesLeft > 0);
 
                     }
                     else
@@ -1615,11 +1615,11 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                 {
                     log.WriteLogMessage($"处理进口、缴费小票:{serial};{realSerial}");
                     tc_cartriggerrecords modelTcCartriggerRecords = blltc_cartriggerrecords.GetModelByChannelID(modeltc_channel.ChannelID, 0);
-                    tc_usercrdtm_in model1 = blltc_usercrdtm_in.GetModelBySerial(realSerial);
+                    tc_usercrdtm_in modeltc_usercrdtm_in = blltc_usercrdtm_in.GetModelBySerial(realSerial);
 
-                    if (model1 == null)
+                    if (modeltc_usercrdtm_in == null)
                     {
-                        //判断发票号是否是收费记录的Barcode字段并且找到对应车牌作为model1
+                        //判断发票号是否是收费记录的Barcode字段并且找到对应车牌作为modeltc_usercrdtm_in
 
                         if (modelTcCartriggerRecords != null)
                         {
@@ -1632,7 +1632,7 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                                 {
                                     if (new ValidationGateClass().CompareCarCode(model_chargerecordinfo.CarCode, modelTcCartriggerRecords.CarCode))
                                     {
-                                        model1 = blltc_usercrdtm_in.GetModel(model_chargerecordinfo.Serial, model_chargerecordinfo.CarCode, model_chargerecordinfo.GUID, model_chargerecordinfo.InTime, null);
+                                        modeltc_usercrdtm_in = blltc_usercrdtm_in.GetModel(model_chargerecordinfo.Serial, model_chargerecordinfo.CarCode, model_chargerecordinfo.GUID, model_chargerecordinfo.InTime, null);
                                     }
                                     else
                                     {
@@ -1660,7 +1660,7 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                         isSystemSerial = true;
                         if (modelTcCartriggerRecords == null)
                         {
-                            blltc_cartriggerrecords.Save_TriggerRecordByCarCode(1, "无车牌", model1.CarCode, model1.Crdtm, "", modeltc_channel.ChannelID, DateTime.Now);
+                            blltc_cartriggerrecords.Save_TriggerRecordByCarCode(1, "无车牌", modeltc_usercrdtm_in.CarCode, modeltc_usercrdtm_in.Crdtm, "", modeltc_channel.ChannelID, DateTime.Now);
                             modelTcCartriggerRecords = blltc_cartriggerrecords.GetModelByChannelID(modeltc_channel.ChannelID, 0);
                         }
                         else
@@ -1670,18 +1670,18 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                             {
                                 //触发车牌在场内是要严格校验模式
 
-                                model1 = null;
+                                modeltc_usercrdtm_in = null;
                                 msg += $";当前触发车牌为:{modelTcCartriggerRecords.CarCode};在场内,不处理小票{serial};{realSerial}";
                             }
                         }
                     }
-                    if (model1 != null)
+                    if (modeltc_usercrdtm_in != null)
                     {
                         if (modelTcCartriggerRecords != null)
                         {
                             if (iCoreControl != null)
                             {
-                                TriggerCarCodeOutData triggerCarCodeOutData = new TriggerCarCodeOutData(model1, modeltc_channel.ChannelID, modelTcCartriggerRecords.CarCode, TriggerCarCodeOutData.TriggerCarCodeOutMode.CorrectCarCode);
+                                TriggerCarCodeOutData triggerCarCodeOutData = new TriggerCarCodeOutData(modeltc_usercrdtm_in, modeltc_channel.ChannelID, modelTcCartriggerRecords.CarCode, TriggerCarCodeOutData.TriggerCarCodeOutMode.CorrectCarCode);
                                 flag = iCoreControl.TriggerCarCodeOut(triggerCarCodeOutData);
                             }
                             else
