@@ -127,7 +127,6 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                     }
       
                     int channelID = this.modeltc_channel.ChannelID;
-                    string channelName = this.modeltc_channel.ChannelName;
                     int deviceID = this.modelpb_station.RecordID;
                     string charge_car_code = model.biz_data.plate_no;
                     DateTime leaving_datetime = DateTime.Parse(model.biz_data.leaving_datetime);
@@ -148,7 +147,6 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
 
                     List<DiscountClass> discount_items = model.biz_data.discount_items;
                     List<MallConsumerReliefModel> lstModelMallConsumerReliefModel = null;
-                    string ground_status = model.ground_status;
 
                     if (model.cash != null && !string.IsNullOrEmpty(model.cash.amount))
                     {
@@ -414,10 +412,7 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                 string plate_no = model.plate_no;
                 if (carChargeData != null && carChargeData.triggerCarCode == plate_no)
                 {
-                    ACS_Parking.BLL.tc_usercrdtm_in blltc_usercrdtm_in = new ACS_Parking.BLL.tc_usercrdtm_in();
                     int channelID = this.modeltc_channel.ChannelID;
-                    string channelName = this.modeltc_channel.ChannelName;
-                    int parkingLotID = this.modeltc_channel.ParkingLotID;
                     int inOrOut = this.modeltc_channel.InOrOut;
                     int stationID = this.modelpb_station.RecordID;
                     string billingid = model.billingid;
@@ -507,7 +502,6 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
         public override Out_equipment_currentlane_image Process_equipment_currentlane_image(In_equipment_currentlane_image model)
         {
             Out_equipment_currentlane_image omodel = new Out_equipment_currentlane_image(this.machineNo);
-            string rescode = "-1";
             string resmsg = "success";
             string imgpath = "";
             DateTime event_time = DateTime.Now;
@@ -703,8 +697,6 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                                     decimal chargeMoney = carChargeData.paidMoney;
                                     string carCodeIn = carChargeData.carCodeIn;
                                     DateTime inTime = carChargeData.inTime.Value;
-                                    DateTime outTime = DateTime.Parse(model.leaving_datetime);
-                                    decimal nowPayMoney = carChargeData.chargeMoney;
                                     int chargeRuleID = carChargeData.chargeRuleID;
                                     string triggerCarCodeOut = carChargeData.triggerCarCode;
                                     DateTime nowTime = carChargeData.payTime;
@@ -736,7 +728,7 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                                     }
                                     else
                                     {
-                                        LedInfoData ledInfoData = new LedInfoData(carCodeIn,inTime,nowTime,chargeRuleID,channelID,1,chargeMoney, TimeClass.Get_StopTime(nowTime, inTime), !new ACS_Parking.BLL.tc_chargerule().IsTempRule(chargeRuleID), false, false, false,false);
+                                        LedInfoData ledInfoData = new LedInfoData(carCodeIn,inTime,nowTime,chargeRuleID,channelID,1,chargeMoney, TimeClass.Get_StopTime(nowTime, inTime), !blltc_chargerule.IsTempRule(chargeRuleID), false, false, false,false);
                                         iCoreControl.ShowLed(ledInfoData);
                                     }
 
@@ -855,7 +847,7 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                                 carChargeData.currentUsedReceivedAmount += receive_cash;
                                 carChargeData.carChargeType = CarChargeType.Immediate;
 
-                                LedInfoData ledInfoData = new LedInfoData(carChargeData.carCodeIn, carChargeData.inTime.Value, carChargeData.payTime, carChargeData.chargeRuleID, carChargeData.channelID, 1, carChargeData.paidMoney, TimeClass.Get_StopTime(carChargeData.payTime, carChargeData.inTime.Value), !new ACS_Parking.BLL.tc_chargerule().IsTempRule(carChargeData.chargeRuleID), false, false, false,false);
+                                LedInfoData ledInfoData = new LedInfoData(carChargeData.carCodeIn, carChargeData.inTime.Value, carChargeData.payTime, carChargeData.chargeRuleID, carChargeData.channelID, 1, carChargeData.paidMoney, TimeClass.Get_StopTime(carChargeData.payTime, carChargeData.inTime.Value), !blltc_chargerule.IsTempRule(carChargeData.chargeRuleID), false, false, false,false);
                                iCoreControl.ShowLed(ledInfoData);
                                 SendCarOutDataByCarChargeData(carChargeData);
 
@@ -1162,7 +1154,6 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
             try
             {
                 string carCode = triggerCarCodeInData.carCode;
-                int channelID = triggerCarCodeInData.channelID;
                 DateTime inTime = triggerCarCodeInData.inTime;
                 TriggerCarCodeInType triggerCarCodeInType = triggerCarCodeInData.triggerCarCodeInType;
                 int usertype = triggerCarCodeInData.usertype;
@@ -1223,8 +1214,6 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                 string carCodeIn = carChargeData.carCodeIn;
                 DateTime? inTime = carChargeData.inTime;
                 DateTime outTime = carChargeData.outTime;
-                int chargeRuleID = carChargeData.chargeRuleID;
-                int channelID = carChargeData.channelID;
                 string channelName = carChargeData.channelName;
                 string triggerCarCode = carChargeData.triggerCarCode;
                 DateTime payTime = carChargeData.payTime;
