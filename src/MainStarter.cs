@@ -64,7 +64,7 @@ namespace Reformer.Parking.Machine
                 mainJQRX = new MainServer<JQRXMachineFactoryEntity>(new JQRXLog(), port, 100);
                 // Subscribed before Start so that online changes from the first connections are
                 // recorded.
-                mainJQRX.Event_CheckLine += new Action<string, bool>(CheckJQRXMachineOnline);
+                mainJQRX.Event_CheckLine += CheckJQRXMachineOnline;
                 mainJQRX.Start();
             }
         }
@@ -189,7 +189,7 @@ namespace Reformer.Parking.Machine
                 staticQRCodeServer = new StaticQRCodeServer(new StaticQRCodeEx.StaticQRCodeLog(), keepAliveTimeInterval, parkID, mainUrl);
                 staticQRCodeServer.EncryptClass = new StaticQRCodeEx.StaticQRCodeEncrypt();
                 // Set before Start so the first no plate scan is already routed to ProcessQRCode.
-                staticQRCodeServer.Event_noplate_qrcode += new Func<string, bool>(ProcessQRCode.StaticQRCodeNoCarCodeIn);
+                staticQRCodeServer.Event_noplate_qrcode += ProcessQRCode.StaticQRCodeNoCarCodeIn;
                 staticQRCodeServer.Start();
             }
         }

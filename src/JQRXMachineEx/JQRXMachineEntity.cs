@@ -1276,7 +1276,7 @@ namespace Reformer.Parking.Machine.JQRXMachineEx
                     int not_pay_amount = (int)(paidMoney * 100);
                     int discount_amount = (int)(JMMoney * 100);
                     string print_allowed_flag = carChargeData.currentUsedReceivedAmount > 0 ? "0" : "1";
-                    DateTime? pay_trade_time = ListChargeTime != null && ListChargeTime.Count > 0 ? (DateTime?)ListChargeTime.Max() : null;
+                    DateTime? pay_trade_time = ListChargeTime != null && ListChargeTime.Count > 0 ? ListChargeTime.Max() : null;
                     List<DiscountClass> discountitems = new List<DiscountClass>();
                     if ((string.IsNullOrEmpty(carCodeIn) || !inTime.HasValue) && paidMoney == 0 && gateStatusType != GateStatusType.Enum_open)
                     {
